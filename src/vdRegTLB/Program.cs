@@ -102,7 +102,7 @@ namespace vdRegTLB
                 // Only the file name from the argument is kept and joined to the tool's own
                 // folder, so the .tlb is always expected beside the tool. CodeBase is a URI, and
                 // Uri.LocalPath converts it to a file path.
-                Uri u = new Uri(Path.GetDirectoryName(typeof(Program).Assembly.GetName().CodeBase) + @"\" + filename);
+                Uri u = new Uri(new Uri(typeof(Program).Assembly.GetName().CodeBase), filename);
                 filename = Path.GetFullPath(u.LocalPath);
                 // Any name not ending in .tlb, in any letter case, gives null and the tool exits
                 // silently.
