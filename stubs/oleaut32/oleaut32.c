@@ -111,14 +111,11 @@ static int rewrite(const char *key, const char *path, const char *helpdir)
     if (path != NULL) fprintf(kept, "%s%s\t%s\n", key, path, helpdir);
     fclose(kept);
     free(line);
-    if (path != NULL || dropped > 0)
+    if ((f = fopen(name, "w")) == NULL) dropped = -1;
+    else
     {
-        if ((f = fopen(name, "w")) == NULL) dropped = -1;
-        else
-        {
-            if (fputs(text, f) == EOF) dropped = -1;
-            if (fclose(f) != 0) dropped = -1;
-        }
+        fputs(text, f);
+        if (fclose(f) != 0) dropped = -1;
     }
     free(text);
     return dropped;
