@@ -12,16 +12,15 @@ namespace vdRegTLB
         internal enum REGKIND { REGKIND_DEFAULT, REGKIND_REGISTER, REGKIND_NONE };
 
         /// <summary>
-        /// With PreserveSig false, a failing HRESULT throws instead of returning, so the catch
-        /// blocks turn failures into false.
+        /// Each call returns its HRESULT, so hr is 0 only on success.
         /// </summary>
-        [DllImport("oleaut32.dll", CharSet = CharSet.Auto, PreserveSig = false)]
+        [DllImport("oleaut32.dll", CharSet = CharSet.Auto)]
         private static extern int UnRegisterTypeLib(ref Guid libID, Int16 wVerMajor, Int16 wVerMinor, int lcid, ComTypes.SYSKIND syskind);
 
-        [DllImport("oleaut32.dll", CharSet = CharSet.Auto, PreserveSig = false)]
+        [DllImport("oleaut32.dll", CharSet = CharSet.Auto)]
         private static extern int LoadTypeLibEx(String strTypeLibName, REGKIND regKind, out ITypeLib TypeLib);
 
-        [DllImport("oleaut32.dll", CharSet = CharSet.Auto, PreserveSig = false)]
+        [DllImport("oleaut32.dll", CharSet = CharSet.Auto)]
         private static extern int RegisterTypeLib(ITypeLib TypeLib, string szFullPath, string szHelpDirs);
 
         static bool RegisterVdrawi5TLB(string tlbname)
